@@ -95,7 +95,8 @@ namespace System.Data.OleDb
                 return cmdSqlite.ExecuteNonQuery();
             }
 
-            string sFichier = Path.Combine(mImport.Groups["dossier"].Value, mImport.Groups["fichier"].Value);
+            // Le fichier est une table du dossier, comme pour le pilote texte : pas de chemin
+            string sFichier = mImport.Groups["dossier"].Value + Path.DirectorySeparatorChar + mImport.Groups["fichier"].Value;
             if (mImport.Groups["ors"].Success)
             {
                 sFichier = sFichier.Replace("''", "'");

@@ -6,7 +6,7 @@ using Xunit;
 namespace QUATEVIA.API.PP.UTILS.BD.Tests
 {
     /// <summary>
-    /// Tests de BDLib sur une base temporaire. Une seule classe : la chaîne de connexion est statique.
+    /// Tests de BDLib sur une base temporaire.
     /// </summary>
     public class BDLibTests : IDisposable
     {
@@ -50,6 +50,10 @@ namespace QUATEVIA.API.PP.UTILS.BD.Tests
         public void TableExiste()
         {
             Assert.True(bd.TableExists("t_rss"));
+            // Chaque instance garde sa propre base
+            BDLib bdAutre = new BDLib("Data Source=" + Path.Combine(sDossier, "autre.db"));
+            Assert.False(bdAutre.TableExists("T_RSS"));
+            Assert.True(bd.TableExists("T_RSS"));
             Assert.False(bd.TableExists("T_INCONNUE"));
         }
 

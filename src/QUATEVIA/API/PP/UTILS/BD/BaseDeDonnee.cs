@@ -10,7 +10,7 @@ namespace QUATEVIA.API.PP.UTILS.BD
     /// </summary>
     public class BDLib
     {
-        private static string sConnectionBase;
+        private string sConnectionBase;
 
         public string ConnectionString
         {
@@ -204,7 +204,7 @@ namespace QUATEVIA.API.PP.UTILS.BD
                         sReqImport = "SELECT * INTO " + sNomTable + " FROM OPENROWSET" +
                             "('Microsoft.Jet.OLEDB.4.0'," + "'Text;Database=" +
                             (FileInf.DirectoryName ?? "").Replace("'", "''") + ";',"+
-                            "'SELECT * FROM " + sNomFichier.Replace("'", "''") + "')";
+                            "'SELECT * FROM " + FileInf.Name.Replace("'", "''") + "')";
 
                         break;
                 }
