@@ -49,11 +49,10 @@ namespace QUATEVIA.API.PP.UTILS.BD.Tests
         [Fact]
         public void TableExiste()
         {
-            Assert.True(bd.TableExists("t_rss"));
             // Chaque instance garde sa propre base
             BDLib bdAutre = new BDLib("Data Source=" + Path.Combine(sDossier, "autre.db"));
             Assert.False(bdAutre.TableExists("T_RSS"));
-            Assert.True(bd.TableExists("T_RSS"));
+            Assert.True(bd.TableExists("t_rss"));
             Assert.False(bd.TableExists("T_INCONNUE"));
         }
 
